@@ -799,7 +799,7 @@ namespace db2xml2db
                 valToWrite = ((Plant.modbusConf.seasons / 10) + 1).ToString();
                 if (Plant.modbusConf.bIsBidirectional) valToWrite = ((Plant.modbusConf.seasons / 10) + 1 + 100).ToString();
             }
-            Plant.modbusConf.seasons = Plant.modbusConf.seasons % 10;
+            int seasonsDigit = Plant.modbusConf.seasons % 10;
             param.InnerText = valToWrite;
             node.AppendChild(param);
 
@@ -815,7 +815,7 @@ namespace db2xml2db
 
             //stagioni
             param = doc.CreateElement("modbusseasons");
-            param.InnerText = Plant.modbusConf.seasons.ToString();
+            param.InnerText = seasonsDigit.ToString();
             node.AppendChild(param);
 
             //indirizzo iniziale di lettura
