@@ -377,30 +377,30 @@ namespace db2xml2db
         } //ok
         public static void loadXmlConf(string dir)
         {
-            XmlElement devices = loadNode(dir + "\\configuration.xml", "devices");
+            XmlElement devices = loadNode(dir + "/configuration.xml", "devices");
 
-            XmlElement commands = loadNode(dir + "\\configuration.xml", "commands");
+            XmlElement commands = loadNode(dir + "/configuration.xml", "commands");
 
-            XmlElement icons = loadNode(dir + "\\configuration.xml", "mapIcons");
+            XmlElement icons = loadNode(dir + "/configuration.xml", "mapIcons");
 
-            XmlElement maps = loadNode(dir + "\\configuration.xml", "maps");
+            XmlElement maps = loadNode(dir + "/configuration.xml", "maps");
 
-            XmlElement mapCommands = loadNode(dir + "\\configuration.xml", "mapCommands");
+            XmlElement mapCommands = loadNode(dir + "/configuration.xml", "mapCommands");
 
-            XmlElement mapLabels = loadNode(dir + "\\configuration.xml", "mapLabels");
+            XmlElement mapLabels = loadNode(dir + "/configuration.xml", "mapLabels");
 
-            XmlElement parameters = loadNode(dir + "\\configuration.xml", "parameters");
+            XmlElement parameters = loadNode(dir + "/configuration.xml", "parameters");
 
-            XmlElement timeSlots = loadNode(dir + "\\configuration.xml", "timeSlots");
+            XmlElement timeSlots = loadNode(dir + "/configuration.xml", "timeSlots");
 
-            XmlElement logicsRules = loadNode(dir + "\\configuration.xml", "logicsRules");
+            XmlElement logicsRules = loadNode(dir + "/configuration.xml", "logicsRules");
 
             XmlElement modbusParameters = null;
 
             try
             {
 
-                modbusParameters = loadNode(dir + "\\modbus.xml", "modbusParameters");
+                modbusParameters = loadNode(dir + "/modbus.xml", "modbusParameters");
             }
 
             catch(Exception e)
@@ -408,37 +408,37 @@ namespace db2xml2db
                 Console.WriteLine(e.ToString());
             }
 
-            IPCameras = loadNode(dir + "\\configuration.xml", "IPCameras");
+            IPCameras = loadNode(dir + "/configuration.xml", "IPCameras");
 
-            ABIrts = loadNode(dir + "\\abirts.xml", "abirts");
+            ABIrts = loadNode(dir + "/abirts.xml", "abirts");
 
-            ABANs = loadNode(dir + "\\analogInputs.xml", "analogInputs");
+            ABANs = loadNode(dir + "/analogInputs.xml", "analogInputs");
 
-            audioZoneSources = loadNode(dir + "\\configuration.xml", "audioZonesSources");
+            audioZoneSources = loadNode(dir + "/configuration.xml", "audioZonesSources");
 
-            logicsActions = loadNode(dir + "\\configuration.xml", "logicsActions");
+            logicsActions = loadNode(dir + "/configuration.xml", "logicsActions");
 
-            logicsConditionals = loadNode(dir + "\\configuration.xml", "logicsConditionals");
+            logicsConditionals = loadNode(dir + "/configuration.xml", "logicsConditionals");
 
-            logicsConditionalsGroups = loadNode(dir + "\\configuration.xml", "logicsConditionalsGroups");
+            logicsConditionalsGroups = loadNode(dir + "/configuration.xml", "logicsConditionalsGroups");
 
-            managedPowerOutlets = loadNode(dir + "\\configuration.xml", "managedPowerOutlets");
+            managedPowerOutlets = loadNode(dir + "/configuration.xml", "managedPowerOutlets");
 
-            scenarioVirtualCommands = loadNode(dir + "\\configuration.xml", "scenarioVirtualCommands");
+            scenarioVirtualCommands = loadNode(dir + "/configuration.xml", "scenarioVirtualCommands");
 
-            scenarioCommands = loadNode(dir + "\\scenarios.xml", "scenarios");
+            scenarioCommands = loadNode(dir + "/scenarios.xml", "scenarios");
 
-            thermostatsChronoSets = loadNode(dir + "\\thermostats.xml", "chronoSets");
+            thermostatsChronoSets = loadNode(dir + "/thermostats.xml", "chronoSets");
 
-            thermostatsStatuses = loadNode(dir + "\\thermostats.xml", "thermostatStatus");
+            thermostatsStatuses = loadNode(dir + "/thermostats.xml", "thermostatStatus");
 
-            thermostatsParameters = loadNode(dir + "\\thermostats.xml", "thermoTechParameters"); 
+            thermostatsParameters = loadNode(dir + "/thermostats.xml", "thermoTechParameters"); 
 
-            httpCommandsParameters = loadNode(dir + "\\httpcommands.xml", "HttpCommandsDetails");
+            httpCommandsParameters = loadNode(dir + "/httpcommands.xml", "HttpCommandsDetails");
 
-            economizer = loadNode(dir + "\\economizer.xml", "economizerParameters");
+            economizer = loadNode(dir + "/economizer.xml", "economizerParameters");
 
-            tasks = loadNode(dir + "\\tasks.xml", "schedulerTasks");
+            tasks = loadNode(dir + "/tasks.xml", "schedulerTasks");
 
 
             Plant.devices = new List<Device>();
@@ -578,7 +578,7 @@ namespace db2xml2db
             {
 
                 Bitmap aBitmap;
-                using (Image temp = new Bitmap(dir + "\\icons\\i" + node.Attributes["id"].Value + ".png"))
+                using (Image temp = new Bitmap(dir + "/icons/i" + node.Attributes["id"].Value + ".png"))
                 {
                     aBitmap = new Bitmap(temp);
                 }
@@ -593,7 +593,7 @@ namespace db2xml2db
             foreach (XmlNode node in maps.ChildNodes)
             {
                 Bitmap bm;
-                using (Image temp = new Bitmap(dir + "\\images\\b" + node.Attributes["id"].Value + ".png"))
+                using (Image temp = new Bitmap(dir + "/images/b" + node.Attributes["id"].Value + ".png"))
                 {
                     bm = new Bitmap(temp);
                 }

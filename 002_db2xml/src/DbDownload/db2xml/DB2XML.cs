@@ -139,7 +139,7 @@ namespace db2xml2db
 			DPConfig.AppendChild(createThermostatStatus(doc));
 			DPConfig.AppendChild(createThermostatTechParameters(doc));
 
-			doc.Save(destdir + "\\thermostats.xml");
+			doc.Save(destdir + "/thermostats.xml");
 		}
 		public static void saveHttpCommands(string destdir)
 		{
@@ -156,7 +156,7 @@ namespace db2xml2db
 
 			DPConfig.AppendChild(createHttpCommands(doc));
 
-			doc.Save(destdir + "\\httpcommands.xml");
+			doc.Save(destdir + "/httpcommands.xml");
 		}
         public static void saveModbusXml(string destdir)
         {
@@ -173,7 +173,7 @@ namespace db2xml2db
 
             DPConfig.AppendChild(createModbus(doc));
 
-            doc.Save(destdir + "\\modbus.xml");
+            doc.Save(destdir + "/modbus.xml");
         }
         public static void saveScenariosXml(string destdir)
         {
@@ -190,7 +190,7 @@ namespace db2xml2db
 
             DPConfig.AppendChild(createScenarios(doc));
 
-            doc.Save(destdir + "\\scenarios.xml");
+            doc.Save(destdir + "/scenarios.xml");
         }
         public static void saveAbirtsXml(string destdir)
         {
@@ -207,7 +207,7 @@ namespace db2xml2db
 
             DPConfig.AppendChild(createABIRTs(doc));
 
-            doc.Save(destdir + "\\abirts.xml");
+            doc.Save(destdir + "/abirts.xml");
         }
         public static void saveAbanoXml(string destdir)
         {
@@ -224,7 +224,7 @@ namespace db2xml2db
 
             DPConfig.AppendChild(createABANs(doc));
 
-            doc.Save(destdir + "\\analogInputs.xml");
+            doc.Save(destdir + "/analogInputs.xml");
         }
         public static void saveEconomizerXml(string destdir)
         {
@@ -241,7 +241,7 @@ namespace db2xml2db
 
             DPConfig.AppendChild(createEconomizerParameters(doc));
 
-            doc.Save(destdir + "\\economizer.xml");
+            doc.Save(destdir + "/economizer.xml");
         }
         public static void saveTasksXml(string destdir)
         {
@@ -258,7 +258,7 @@ namespace db2xml2db
             
             DPConfig.AppendChild(createSchedulerTasks(doc));
 
-            doc.Save(destdir + "\\tasks.xml");
+            doc.Save(destdir + "/tasks.xml");
         }
         
 		/// <summary>
@@ -274,26 +274,26 @@ namespace db2xml2db
 
             //Svuotiamo le directory di destinazone delle immagini
 
-            if (!Directory.Exists(destdir + "\\images"))
+            if (!Directory.Exists(destdir + "/images"))
             {
-                Directory.CreateDirectory(destdir + "\\images");
+                Directory.CreateDirectory(destdir + "/images");
             }
             else
             {
                 //Svuotiamo la directory di destinazione
-                var imagesDir = new DirectoryInfo(destdir + "\\images");
+                var imagesDir = new DirectoryInfo(destdir + "/images");
                 imagesDir.Empty();
             }
 
             //lo stesso per le icone
-            if (!Directory.Exists(destdir + "\\icons"))
+            if (!Directory.Exists(destdir + "/icons"))
             {
-                Directory.CreateDirectory(destdir + "\\icons");
+                Directory.CreateDirectory(destdir + "/icons");
             }
             else
             {
                 //Svuotiamo la directory di destinazione
-                var iconsDir = new DirectoryInfo(destdir + "\\icons");
+                var iconsDir = new DirectoryInfo(destdir + "/icons");
                 iconsDir.Empty();
             }
 
@@ -328,11 +328,11 @@ namespace db2xml2db
             //Comandi su mappe
             DPConfig.AppendChild(createMapCommands(doc));
             //Icone per le mappe
-            DPConfig.AppendChild(createMapIcons(doc, destdir + "\\icons"));
+            DPConfig.AppendChild(createMapIcons(doc, destdir + "/icons"));
             //Etichette sulle mappe
             DPConfig.AppendChild(createMapLabels(doc));
             //Planimetrie
-            DPConfig.AppendChild(createMaps(doc, destdir + "\\images"));
+            DPConfig.AppendChild(createMaps(doc, destdir + "/images"));
             //Parametri generali
             DPConfig.AppendChild(createParameters(doc));
             //Comandi virtuali dalla searta di scenari
@@ -341,7 +341,7 @@ namespace db2xml2db
             DPConfig.AppendChild(createTimeSlots(doc));
 
             //Salva il documento xml in memoria su disco fisso
-            doc.Save(destdir + "\\configuration.xml");
+            doc.Save(destdir + "/configuration.xml");
         }
 
         private static void loadParameters()
@@ -1342,7 +1342,7 @@ namespace db2xml2db
                     icon.AppendChild(subNode = doc.CreateElement("filename"));
                     subNode.InnerText = ico.name;
 
-                ico.icon.Save(destDir + "\\i" + ico.id.ToString() + ".png");
+                ico.icon.Save(destDir + "/i" + ico.id.ToString() + ".png");
                 node.AppendChild(icon);
             }
             return node;
@@ -1371,17 +1371,17 @@ namespace db2xml2db
                     xmlMap.AppendChild(subNode = doc.CreateElement("viewOrder"));
                     subNode.InnerText = curMapDispOrder.ToString();
 
-                map.background.image.Save(destDir + "\\b" + map.id.ToString() + ".png");
+                map.background.image.Save(destDir + "/b" + map.id.ToString() + ".png");
                 if (map.background.name.StartsWith("NEWGUI_"))
                 {
                     Image theImageW = getNewGUIBackgroundImage(map.background.name.Substring(("NEWGUI_").Length), "teal");
                     Image theImageG = getNewGUIBackgroundImage(map.background.name.Substring(("NEWGUI_").Length), "gold");
 
                     if(theImageW != null)
-                        theImageW.Save(destDir + "\\NEWGUI_b" + map.id.ToString() + "_ottanio.png");
+                        theImageW.Save(destDir + "/NEWGUI_b" + map.id.ToString() + "_ottanio.png");
 
                     if (theImageG != null)
-                        theImageG.Save(destDir + "\\NEWGUI_b" + map.id.ToString() + "_oro.png");
+                        theImageG.Save(destDir + "/NEWGUI_b" + map.id.ToString() + "_oro.png");
                 }
 
                 node.AppendChild(xmlMap);
