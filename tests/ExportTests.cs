@@ -29,7 +29,7 @@ public class ExportTests
         Assert.Equal("lamp.png", ProjectDb.Xml(dir, "configuration.xml", "//mapIcons/mapIcon[@id='" + p.Icon.id + "']/filename"));
         Assert.Equal("ground.jpg", ProjectDb.Xml(dir, "configuration.xml", "//maps/map[@id='" + p.Map.id + "']/backgroundName"));
         Assert.Equal(p.LightCommand.id.ToString(), ProjectDb.Xml(dir, "configuration.xml", "//mapCommands/mapCommand[name='Kitchen']/commandId"));
-        Assert.Equal("14", ProjectDb.Xml(dir, "configuration.xml", "//mapLabels/mapLabel[labelText='Kitchen']/fontSize"));
+        Assert.Equal("10", ProjectDb.Xml(dir, "configuration.xml", "//mapLabels/mapLabel[labelText='Kitchen']/fontSize"));
         Assert.Equal("Evening light", ProjectDb.Xml(dir, "configuration.xml", "//logicsRules/logicsRule/name"));
         Assert.Equal("in the evening", ProjectDb.Xml(dir, "configuration.xml", "//logicsConditionalsGroups/logicsConditionalsGroup/name"));
         Assert.Equal(p.Slot.id.ToString(), ProjectDb.Xml(dir, "configuration.xml", "//logicsConditionals/logicsConditional[conditionType='12']/deviceId"));

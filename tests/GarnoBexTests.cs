@@ -18,10 +18,10 @@ public class GarnoBexTests
     public GarnoBexTests()
     {
         foreach (EventInfo ev in typeof(GarreRexPlus).GetEvents())
-            ev.AddEventHandler(dplus, Delegate.CreateDelegate(ev.EventHandlerType, this, GetType().GetMethod(nameof(Capture))));
+            ev.AddEventHandler(dplus, Delegate.CreateDelegate(ev.EventHandlerType, this, GetType().GetMethod(nameof(Capture), BindingFlags.NonPublic | BindingFlags.Instance)));
     }
 
-    public void Capture(object sender, EventArgs e)
+    void Capture(object sender, EventArgs e)
     {
         raised = e.GetType().Name.Replace("EventArgs_MessageReceived_iot_", "");
         args = e;

@@ -1528,7 +1528,7 @@ namespace db2xml2db
                     else
                     {
                         if (!dr.IsClosed) dr.Close();
-                        return null;
+                        return new ABIRT(devid, name, address, line, branch, subbranch) { savedslots = new List<SimpleMemorySlot>() };
                     }
                 }
                 catch
@@ -1672,6 +1672,9 @@ namespace db2xml2db
                                     ABshutter sData = new ABshutter(Convert.ToInt32(dr["id"]), dr["name"].ToString(), Convert.ToByte(dr["address"]), Convert.ToByte(dr["line"]), Convert.ToByte(dr["branch"]), Convert.ToByte(dr["subBranch"]));
                                     devlist.Add(sData);
                                                            
+                                    break;
+                                case ABDeviceFamily.FAN_CONTROL_SYSTEM:
+                                    devlist.Add(new ABFanControl(Convert.ToInt32(dr["id"]), dr["name"].ToString(), Convert.ToByte(dr["address"]), Convert.ToByte(dr["line"]), Convert.ToByte(dr["branch"]), Convert.ToByte(dr["subBranch"])));
                                     break;
                                 case ABDeviceFamily.THERMOSTAT:
                                     devlist.Add(getThermosData(Convert.ToInt32(dr["id"])));
@@ -2202,7 +2205,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@scenarioId", idscenario));
                 comm.Parameters.Add(new SQLiteParameter("@line", line));
                 comm.Parameters.Add(new SQLiteParameter("@branch", branch));
-                comm.Parameters.Add(new SQLiteParameter("@subbranch", subbranch));
+                comm.Parameters.Add(new SQLiteParameter("@subBranch", subbranch));
        
                 try
                 {
@@ -2337,7 +2340,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@scenarioId", idscenario));
                 comm.Parameters.Add(new SQLiteParameter("@line", line));
                 comm.Parameters.Add(new SQLiteParameter("@branch", branch));
-                comm.Parameters.Add(new SQLiteParameter("@subbranch", subbranch));
+                comm.Parameters.Add(new SQLiteParameter("@subBranch", subbranch));
 
                 try
                 {

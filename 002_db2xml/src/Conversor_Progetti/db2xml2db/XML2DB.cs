@@ -628,8 +628,10 @@ namespace db2xml2db
                     Plant.parameters.modbusHVAC.bIsBidirectional = true;
                     Plant.parameters.modbusHVAC.port += 100000;//Hack for portnumber...
                 }
-                Plant.parameters.modbusHVAC.seasons = (byte)(Byte.Parse(getSubNodeValueByName("modbusseasons", modbusParameters)) + (modbusVersion - 1) * 10);
+                Plant.parameters.modbusHVAC.seasons = (byte)(Byte.Parse(getSubNodeValueByName("modbusseasons", modbusParameters)) + Math.Max(modbusVersion - 1, 0) * 10);
                 Plant.parameters.modbusHVAC.slaveAddress = Int32.Parse(getSubNodeValueByName("slaveaddress", modbusParameters));
+                Plant.parameters.modbusHVAC.startReadAddress = Int32.Parse(getSubNodeValueByName("modbusstartreadaddress", modbusParameters, "0"));
+                Plant.parameters.modbusHVAC.startWriteAddress = Int32.Parse(getSubNodeValueByName("modbusstartwriteaddress", modbusParameters, "2000"));
             }
             catch (Exception e)
             {
@@ -794,6 +796,7 @@ namespace db2xml2db
                 #region Read Labels
                 //Procedura per la lettura delle etichette speciali..
                 List<SpecialMapLabel_DeviceID_Association> specialLabels = new List<SpecialMapLabel_DeviceID_Association>();
+                List<SpecialMapLabel_DeviceID_Association> repointedLabels = new List<SpecialMapLabel_DeviceID_Association>();
 
                 foreach (ABMap currMap in Plant.maps)
                 {
@@ -840,6 +843,7 @@ namespace db2xml2db
                     List<ABLogicsConditional> allConditions = new List<ABLogicsConditional>();
                     List<ABLogicsAction> allActions = new List<ABLogicsAction>();
                     List<scenarioCommand> allcommands = new List<scenarioCommand>();
+                    List<ABAnalogInput> luxInputs = Plant.devices.OfType<ABAnalogInput>().Where(x => x.luxActuatorId == dev.id).ToList();
 
                     List<Device> scenarios = Plant.devices.Where(x => x._family == ABDeviceFamily.SCENARIO).ToList();
                     foreach (Device dx in scenarios)
@@ -918,8 +922,6 @@ namespace db2xml2db
                             break;
                         case ABDeviceFamily.ANALOG_MULTI_INPUT:
                             interfaccia.insertDevice(dev, ((ABDevice)dev).address, 0, 0, ((ABDevice)dev).subbranch, -1);
-                            ABAnalogInput aAN = (ABAnalogInput)dev;
-                            interfaccia.insertABAn(aAN);
                             break;
                         case ABDeviceFamily.SCENARIO:{
                             List<scheduledTask> myTasks = Plant.scheduler.tasks.Where(x => (x.scenarioId == dev.id)).ToList();
@@ -941,6 +943,9 @@ namespace db2xml2db
                             interfaccia.insertDevice(dev, ((ABDevice)dev).address, 0, 0, ((ABDevice)dev).subbranch, -1);
                             break;
                         case ABDeviceFamily.DOORS_WINDOWS:
+                            interfaccia.insertDevice(dev, ((ABDevice)dev).address, 0, 0, ((ABDevice)dev).subbranch, -1);
+                            break;
+                        case ABDeviceFamily.FAN_CONTROL_SYSTEM:
                             interfaccia.insertDevice(dev, ((ABDevice)dev).address, 0, 0, ((ABDevice)dev).subbranch, -1);
                             break;
                         case ABDeviceFamily.TECH_ALARM:
@@ -996,6 +1001,14 @@ namespace db2xml2db
 
                         command.deviceId = dev.id;
                     }
+                    foreach (ABAnalogInput input in luxInputs)
+                    {
+                        input.luxActuatorId = dev.id;
+                    }
+                }
+                foreach (ABAnalogInput aAN in Plant.devices.OfType<ABAnalogInput>())
+                {
+                    interfaccia.insertABAn(aAN);
                 }
                 #region Save Commands and Map info
                 foreach (ABCommand comm in Plant.commands)
@@ -1032,7 +1045,13 @@ namespace db2xml2db
                         if (!mlabel.text.StartsWith("0001"))
                         {
                             int labelIdentifier = interfaccia.insertMapLabelWithoutAlteringOriginalObject(mlabel, m.id, 1, 1);
-                            interfaccia.updateMapLabelId(mlabel, labelIdentifier, mlabel.id);
+                            //The label keeps its new row id and its special association follows it (one already moved may hold the old id as its new one)
+                            foreach (SpecialMapLabel_DeviceID_Association special in specialLabels.Where(x => x.mapLabelID == mlabel.id && !repointedLabels.Contains(x)).ToList())
+                            {
+                                special.mapLabelID = labelIdentifier;
+                                repointedLabels.Add(special);
+                            }
+                            mlabel.id = labelIdentifier;
                         }
                     }
 
@@ -1078,7 +1097,7 @@ namespace db2xml2db
                             for (int ww = 0; ww < specialLabels.Count; ww++)    //Cicliamo sulle abbinamenti corrispondenti a label particolari
                             {
                                 SpecialMapLabel_DeviceID_Association aSpecialLabel = specialLabels.ElementAt(ww);
-                                if (aSpecialLabel.mapLabelID == mapLabel.id)
+                                if (aSpecialLabel.mapLabelID == mapLabel.id && repointedLabels.Contains(aSpecialLabel))
                                 {
                                     String deviceMapID = mapLabel.text.Substring(mapLabel.text.LastIndexOf("_") + 1);
                                     ABDevice dev = null;
@@ -1205,6 +1224,8 @@ namespace db2xml2db
                 interfaccia.updateParameter("modbusPort", Plant.parameters.modbusHVAC.port.ToString());
                 interfaccia.updateParameter("modbusSeasons", Plant.parameters.modbusHVAC.seasons.ToString());
                 interfaccia.updateParameter("slaveaddress", Plant.parameters.modbusHVAC.slaveAddress.ToString());
+                interfaccia.updateParameter("modbusReadAddress", Plant.parameters.modbusHVAC.startReadAddress.ToString());
+                interfaccia.updateParameter("modbusWriteAddress", Plant.parameters.modbusHVAC.startWriteAddress.ToString());
 
                 if (interfaccia.getParameter("latitude") == null) interfaccia.insertParameter("latitude", "455133");
                 if (interfaccia.getParameter("longitude") == null) interfaccia.insertParameter("longitude", "102993");

@@ -1193,8 +1193,7 @@ namespace db2xml2db
                         subNode.InnerText = lab.color.ToString();
 
                         mapLabel.AppendChild(subNode = doc.CreateElement("fontSize"));
-                        lab.size -= (int)(lab.size * 0.30);
-                        subNode.InnerText = lab.size.ToString();
+                        subNode.InnerText = (lab.size - (int)(lab.size * 0.30)).ToString();
 
                         mapLabel.AppendChild(subNode = doc.CreateElement("coordinateX"));
                         subNode.InnerText = lab.coordinates.X.ToString();
