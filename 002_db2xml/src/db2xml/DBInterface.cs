@@ -928,7 +928,7 @@ namespace db2xml2db
         {
             if (connect() == 0)
             {
-                SQLiteCommand comm = new SQLiteCommand("Select * from IPCameras", conn);
+                SQLiteCommand comm = new SQLiteCommand("Select IPCameras.*, devices.name from IPCameras inner join devices on IPCameras.deviceId=devices.id", conn);
                 try
                 {
                     SQLiteDataReader dr = comm.ExecuteReader();
@@ -937,7 +937,7 @@ namespace db2xml2db
                         List<ABIPCamera> ipcams = new List<ABIPCamera>();
                         while (dr.Read())
                         {
-                            ABIPCamera cam = new ABIPCamera(Convert.ToInt32(dr["id"]), dr["name"].ToString(), dr["type"].ToString(), IPAddress.Parse(dr["IPAddress"].ToString()), Convert.ToInt32(dr["port"]), Convert.ToInt32(dr["internalPort"]), dr["username"].ToString(), dr["password"].ToString(), ABDeviceFamily.IP_CAMERA, dr["URI"].ToString(), dr["URIJpeg"].ToString(), dr["aActivationUri"].ToString(), dr["bActivationUri"].ToString());
+                            ABIPCamera cam = new ABIPCamera(Convert.ToInt32(dr["deviceId"]), dr["name"].ToString(), dr["type"].ToString(), IPAddress.Parse(dr["IPAddress"].ToString()), Convert.ToInt32(dr["externalPort"]), Convert.ToInt32(dr["internalPort"]), dr["username"].ToString(), dr["password"].ToString(), ABDeviceFamily.IP_CAMERA, dr["URI"].ToString(), dr["URIJpeg"].ToString(), dr["aActivationUri"].ToString(), dr["bActivationUri"].ToString());
                             ipcams.Add(cam);
                         }
                         return ipcams;
@@ -1903,7 +1903,7 @@ namespace db2xml2db
             {
                 SQLiteCommand comm = new SQLiteCommand("update commands set type=@type, deviceId=@deviceId where id=@id;", conn);
                 comm.Parameters.Add(new SQLiteParameter("@id", com.id));
-                comm.Parameters.Add(new SQLiteParameter("@type", com.commandType));
+                comm.Parameters.Add(new SQLiteParameter("@type", com.commandType != ABCommandType.IRT_COMMAND ? (object)com.commandType : convertToAbirtCommandCode(((ABIRTCommand)com).zone, ((ABIRTCommand)com).slot)));
                 comm.Parameters.Add(new SQLiteParameter("@deviceId", com.device.id));
 
 
@@ -2617,7 +2617,7 @@ namespace db2xml2db
                     try
                     {
                         SQLiteDataReader dr = comm.ExecuteReader();
-                        if (dr != null && !dr.IsClosed && dr.HasRows)
+                        if (dr != null && !dr.IsClosed)
                         {
                             dr.Close();
                             return 0;
