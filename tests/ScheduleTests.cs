@@ -62,6 +62,8 @@ public class ScheduleTests
         Assert.True(new scheduledTask(thisMonth, 0, 0, today, 1).isExecutedToday());
         Assert.False(new scheduledTask(thisMonth, 0, 0, (byte)(0x7F & ~today), 1).isExecutedToday());
         Assert.False(new scheduledTask((ushort)(0x0FFF & ~thisMonth), 0, 0, today, 1).isExecutedToday());
+        scheduledTask due = new scheduledTask(thisMonth, now.Hour, now.Minute, today, 1);
+        Assert.Equal((false, true), (due.alreadyExecuted(), due.alreadyExecuted()));
 
         Assert.True(new ABTimeSlot(1, today, thisMonth, 0, 23, 0, 59, "all day").isValidNow());
         Assert.False(new ABTimeSlot(1, (byte)(0x7F & ~today), thisMonth, 0, 23, 0, 59, "other days").isValidToday());

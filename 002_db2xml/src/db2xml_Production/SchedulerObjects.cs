@@ -151,13 +151,14 @@ namespace db2xml2db {
         }
         
         /// <summary>
-        /// Restituisce true se l'evento è già stato eseguito nell'ultimo minuto.
+        /// Restituisce true se l'evento è già stato eseguito nell'ultimo minuto, altrimenti registra l'esecuzione adesso e restituisce false.
         /// </summary>
         /// <returns></returns>
         public bool alreadyExecuted() {
             if ((DateTime.Now.Subtract(this.lastExecution).TotalMinutes <= 1)) {
                 return true;
             }
+            this._lastExecution = DateTime.Now;
             return false;
         }
         
