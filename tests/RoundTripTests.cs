@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using db2xml2db;
 using Xunit;
 
@@ -72,7 +73,7 @@ public class RoundTripTests
             foreach (ABLogicsAction a in rule.actions) d.Add("  do " + a.devType + " " + Name(a.devId) + " " + a.type + " " + a.val);
         }
         foreach (ABTimeSlot ts in Plant.timeSlots) d.Add("slot " + string.Join(",", ts.name, ts.weekbmp, ts.monthsBmp, ts.startHour, ts.startMinute, ts.endHour, ts.endMinute));
-        foreach (scheduledTask task in Plant.scheduler.tasks) d.Add("task " + string.Join(",", Name(task.scenarioId), task.monthsBmp, task.weekBmp, task.hour, task.minute));
+        foreach (scheduledTask task in Plant.scheduler.tasks.OrderBy(x => Name(x.scenarioId))) d.Add("task " + string.Join(",", Name(task.scenarioId), task.monthsBmp, task.weekBmp, task.hour, task.minute));
         foreach (ttZone z in Plant.interfaccia.getZonesList()) d.Add("zone " + z.progNumber + " " + z.name + " " + z.enabled);
         foreach (ttObject src in Plant.interfaccia.getSourcesList()) d.Add("source " + src.progNumber + " " + src.name);
         foreach (string name in ParameterNames) d.Add("parameter " + name + "=" + Plant.interfaccia.getParameter(name));
@@ -80,12 +81,13 @@ public class RoundTripTests
         return d;
     }
 
-    static string ExportImport(string path)
+    static string ExportImport(string path, System.Action<string> edit = null)
     {
         string dir = ProjectDb.NewFolder();
         Assert.True(DB2XML.LoadDB(path));
         ProjectDb.ExportAll(dir);
         DB2XML.disconnectDB();
+        edit?.Invoke(dir);
         string back = Path.Combine(ProjectDb.NewFolder(), "back.db");
         XML2DB.loadXmlConf(dir);
         XML2DB.saveDB(back);
@@ -102,6 +104,19 @@ public class RoundTripTests
 
         Assert.Equal(before, after);
         Assert.Contains(after, x => x.StartsWith("device Good night SCENARIO trigger=41/2 "));
+        Assert.Equal(before, Describe(ExportImport(p.Path, ReverseDevicesAndSayAudioTrue)));
+    }
+
+    // A gateway's folder may list its devices out of id order, and give useAudio as a boolean word.
+    static void ReverseDevicesAndSayAudioTrue(string dir)
+    {
+        string file = Path.Combine(dir, "configuration.xml");
+        XmlDocument doc = new XmlDocument();
+        doc.Load(file);
+        XmlNode devices = doc.SelectSingleNode("//devices");
+        foreach (XmlNode device in devices.ChildNodes.Cast<XmlNode>().ToList()) devices.PrependChild(device);
+        doc.SelectSingleNode("//parameter[name='useAudio']/val").InnerText = "True";
+        doc.Save(file);
     }
 
     [Fact]

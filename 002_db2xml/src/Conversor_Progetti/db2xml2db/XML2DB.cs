@@ -352,7 +352,7 @@ namespace db2xml2db
                 {
                     if (returnedValue.useTutondo)
                     {
-                        returnedValue.tipoCentraleAudio = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)));
+                        Int32.TryParse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)), out returnedValue.tipoCentraleAudio);
                         returnedValue.zoneNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioAreas", nodo)));
                     }
                 }
@@ -837,13 +837,15 @@ namespace db2xml2db
                 }
                 #endregion
 
+                //What is already moved to a new id is not gathered again by a later device whose old id is that one
+                HashSet<object> remapped = new HashSet<object>();
                 foreach (Device dev in Plant.devices)
                 {
                     
                     List<ABLogicsConditional> allConditions = new List<ABLogicsConditional>();
                     List<ABLogicsAction> allActions = new List<ABLogicsAction>();
                     List<scenarioCommand> allcommands = new List<scenarioCommand>();
-                    List<ABAnalogInput> luxInputs = Plant.devices.OfType<ABAnalogInput>().Where(x => x.luxActuatorId == dev.id).ToList();
+                    List<ABAnalogInput> luxInputs = Plant.devices.OfType<ABAnalogInput>().Where(x => x.luxActuatorId == dev.id && !remapped.Contains(x)).ToList();
 
                     List<Device> scenarios = Plant.devices.Where(x => x._family == ABDeviceFamily.SCENARIO).ToList();
                     foreach (Device dx in scenarios)
@@ -851,7 +853,7 @@ namespace db2xml2db
                         ABScenario csce = ((ABScenario)dx);
                         if ((csce.commands.Where(x => (x.deviceId == dev.id)).ToList()).Count > 0)
                         {
-                            allcommands.AddRange(csce.commands.Where(x => (x.deviceId == dev.id)).ToList());
+                            allcommands.AddRange(csce.commands.Where(x => (x.deviceId == dev.id && !remapped.Contains(x))).ToList());
                         }
                     }
 
@@ -861,12 +863,12 @@ namespace db2xml2db
                     {
 
                         //Attenzione ai timeslot, hanno un sistema diverso
-                        List<ABLogicsAction> buf = rule.actions.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id)).ToList();
+                        List<ABLogicsAction> buf = rule.actions.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id && !remapped.Contains(x))).ToList();
 
                         List<ABLogicsConditional> innerbuf = new List<ABLogicsConditional>();
                         foreach (ABLogicsConditionalsGroup group in rule.conditionals)
                         {
-                            List<ABLogicsConditional> inreinerBuf = group.conditionals.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id)).ToList();
+                            List<ABLogicsConditional> inreinerBuf = group.conditionals.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id && !remapped.Contains(x))).ToList();
                             foreach (ABLogicsConditional condit in inreinerBuf)
                             {
                                 innerbuf.Add(condit);
@@ -924,7 +926,7 @@ namespace db2xml2db
                             interfaccia.insertDevice(dev, ((ABDevice)dev).address, 0, 0, ((ABDevice)dev).subbranch, -1);
                             break;
                         case ABDeviceFamily.SCENARIO:{
-                            List<scheduledTask> myTasks = Plant.scheduler.tasks.Where(x => (x.scenarioId == dev.id)).ToList();
+                            List<scheduledTask> myTasks = Plant.scheduler.tasks.Where(x => (x.scenarioId == dev.id && !remapped.Contains(x))).ToList();
                             interfaccia.insertDevice(dev, 0, 0, 0, ((ABScenario)dev).lightSubBranch,-1);
                             interfaccia.insertScenarioCommandAddress(dev.id, ((ABScenario)dev).lightCommand, 0, 0, ((ABScenario)dev).lightSubBranch);
 
@@ -934,6 +936,7 @@ namespace db2xml2db
 
                                 interfaccia.insertScheduledTask(task);
                             }
+                            remapped.UnionWith(myTasks);
                             break;
                         }
                         case ABDeviceFamily.SHUTTER:
@@ -1005,6 +1008,10 @@ namespace db2xml2db
                     {
                         input.luxActuatorId = dev.id;
                     }
+                    remapped.UnionWith(allConditions);
+                    remapped.UnionWith(allActions);
+                    remapped.UnionWith(allcommands);
+                    remapped.UnionWith(luxInputs);
                 }
                 foreach (ABAnalogInput aAN in Plant.devices.OfType<ABAnalogInput>())
                 {
