@@ -319,9 +319,9 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@T3", set.T3));
                 for (int x = 0; x < 7; x++)
                 {
-                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "1", set.setTemp[x][0]));
-                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "2", set.setTemp[x][1]));
-                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "3", set.setTemp[x][2]));
+                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "1", BitConverter.ToInt32(BitConverter.GetBytes(set.setTemp[x][0]), 0)));
+                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "2", BitConverter.ToInt32(BitConverter.GetBytes(set.setTemp[x][1]), 0)));
+                    comm.Parameters.Add(new SQLiteParameter("@" + getnameByDayNumber(x) + "3", BitConverter.ToInt32(BitConverter.GetBytes(set.setTemp[x][2]), 0)));
 
                 }
                 try
