@@ -140,16 +140,13 @@ public class EditTests
         System.Environment.SetEnvironmentVariable("DefaultFlags_SQLiteConnection", "BindUInt32AsInt64");
         try
         {
-            using DBInterface db = new DBInterface(ProjectDb.ExtractEmpty());
-            ABThermostat thermo = new ABThermostat("T", 21, 205, ProjectDb.ChronoSet(180, 1), ProjectDb.ChronoSet(200, 2), false, new ThermoTechParams(), 1, 0, 0, 4);
-            db.insertDevice(thermo, 21, 0, 0, 4, -1);
-            db.insertChronoSet(thermo.id, thermo.chronoSetSummer, 0);
-            db.insertChronoSet(thermo.id, thermo.chronoSetWinter, 1);
-            db.insertThermostatParameters(thermo.id, thermo.parameters);
-            db.insertThermostatStatus(thermo.id, 1, false, 205);
-            Assert.Equal(0, db.updateChronoSet(thermo.id, ProjectDb.ChronoSet(190, 0xAAAA5555), 0));
+            ProjectDb p = ProjectDb.Small();
+            using (DBInterface db = new DBInterface(p.Path))
+                Assert.Equal(0, db.updateChronoSet(p.Thermostat.id, ProjectDb.ChronoSet(190, 0xAAAA5555), 0));
 
-            ThermoChronoSet saved = Assert.IsType<ABThermostat>(db.getDevicesList().Single()).chronoSetSummer;
+            Assert.True(DB2XML.LoadDB(p.Path));
+            ThermoChronoSet saved = Plant.devices.OfType<ABThermostat>().Single().chronoSetSummer;
+            DB2XML.disconnectDB();
             Assert.Equal((190, 0xAAAA5555u), ((int)saved.T1, saved.setTemp[0][0]));
         }
         finally { System.Environment.SetEnvironmentVariable("DefaultFlags_SQLiteConnection", null); }
