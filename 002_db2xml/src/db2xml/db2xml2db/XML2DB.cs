@@ -67,7 +67,7 @@ namespace db2xml2db
             } catch {
                 return null;
             }
-        } //ok
+        }
 
         private static XmlNode getNodeByContainedChild(string childName, string ChildValue, XmlNode fathersList)
         {
@@ -83,7 +83,7 @@ namespace db2xml2db
            
             }
             return null;
-        } //ok
+        }
 
         private static List<XmlNode> getNodeListByContainedChild(string childName, string ChildValue, XmlNode fathersList)
         {
@@ -109,7 +109,7 @@ namespace db2xml2db
             }
             return returnedNodes;
 
-        } //ok
+        }
 
         private static string getSubNodeValueByName(string name, XmlNode nodo)
         {
@@ -121,7 +121,7 @@ namespace db2xml2db
                 }
             }
             return null;
-        } //ok
+        }
 
         private static string getSubNodeValueByName(string name, XmlNode nodo, string nullValue)
         {
@@ -133,7 +133,7 @@ namespace db2xml2db
                 }
             }
             return nullValue;
-        } //ok
+        }
 
         private static string getSubNodeAttributeValueByName(string nodeName, string attributeName, XmlNode nodo)
         {
@@ -152,7 +152,7 @@ namespace db2xml2db
             {
                 return null;
             }
-        } //ok
+        }
 
         private static ThermoChronoSet getChronoset(List<XmlNode> nodes, short season)
         {
@@ -195,7 +195,7 @@ namespace db2xml2db
 
                 return null;
     
-        } //ok
+        }
 
         private static String dotToSep(String val)
         {
@@ -230,7 +230,7 @@ namespace db2xml2db
                 return parameters;
             }
             return new ABEcoParameters();//We return the default economizer setting
-        } //ok
+        }
 
         private static List<scenarioCommand> getCommands(XmlNode nodo, int idscenario)
         {
@@ -250,9 +250,9 @@ namespace db2xml2db
                 }
             }
             return returnList;
-        } //ok
+        }
 
-        private static List<SimpleMemorySlot> getSlots(XmlNode nodo, int idDevice)//ok
+        private static List<SimpleMemorySlot> getSlots(XmlNode nodo, int idDevice)
         {
             List<SimpleMemorySlot> returnList = new List<SimpleMemorySlot>();
             List<XmlNode> slotList = getNodeListByContainedChild("deviceid", idDevice.ToString(), nodo);
@@ -263,7 +263,7 @@ namespace db2xml2db
 
             }
             return returnList;
-        } //ok
+        }
 
         public static byte[] convertFromAbirtCommandCode(int val)
         {
@@ -274,7 +274,7 @@ namespace db2xml2db
 
             return new byte[] { (byte)val2, (byte)val3 };
 
-        } //ok
+        }
 
         private static ABmapIcon getIconById(int id)
         {
@@ -285,7 +285,7 @@ namespace db2xml2db
             }
             
             return Plant.icons.Where(x => (x.id == id)).First();
-        } //ok
+        }
         #region Mappe
         private static List<ABMapLabel> getMapLabels(XmlNode nodo, int idmappa)
         {
@@ -298,7 +298,7 @@ namespace db2xml2db
 
             }
             return returnList;
-        } //ok
+        }
         private static List<ABMapCommand> getMapCommands(XmlNode nodo, int idmappa)
         {
             List<ABMapCommand> returnList = new List<ABMapCommand>();
@@ -319,7 +319,7 @@ namespace db2xml2db
                 getIconById(int.Parse(getSubNodeValueByName("halfwayIcon", x)))));
             }
             return returnList;
-        } //ok
+        }
         #endregion
         private static generalParameters getParameters(XmlNode nodo)
         {
@@ -374,7 +374,7 @@ namespace db2xml2db
 
                 return new generalParameters { AFIPAddress = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftIP", nodo)), AFPassword = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPWD", nodo)), AntiTheftPort = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPort", nodo)), centralIp = getSubNodeValueByName("val", getNodeByContainedChild("name", "audioIP", nodo)), centralPort = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioPort", nodo))), centralType = (TTCentralType)Byte.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioType", nodo))), comPortName = getSubNodeValueByName("val", getNodeByContainedChild("name", "comport", nodo)), expNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "expNum", nodo))), projectName = getSubNodeValueByName("val", getNodeByContainedChild("name", "projectName", nodo)), useTutondo = (getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "True" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "False" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "true" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "false") ? bool.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) : ((Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) != 0) ? true : false), useAntiTheft = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAntiTheft", nodo))), zoneNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioAreas", nodo))), latitude = 455133, longitude = 102993, astroWatchEnabled = false };
             }
-        } //ok
+        }
         public static void loadXmlConf(string dir)
         {
             XmlElement devices = loadNode(dir + "/configuration.xml", "devices");
