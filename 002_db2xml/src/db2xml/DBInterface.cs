@@ -1665,8 +1665,8 @@ namespace db2xml2db
                                     devlist.Add(abirtData);
 									break;
                                 case ABDeviceFamily.ANALOG_MULTI_INPUT:
-                                    ABAnalogInput Andat = getAbAn(Convert.ToInt32(dr["id"]));
-                                    devlist.Add(Andat);
+                                    ABAnalogInput abanData = getAbAn(Convert.ToInt32(dr["id"]));
+                                    devlist.Add(abanData);
                                     break;
                                 case ABDeviceFamily.SHUTTER:
                                     ABshutter sData = new ABshutter(Convert.ToInt32(dr["id"]), dr["name"].ToString(), Convert.ToByte(dr["address"]), Convert.ToByte(dr["line"]), Convert.ToByte(dr["branch"]), Convert.ToByte(dr["subBranch"]));

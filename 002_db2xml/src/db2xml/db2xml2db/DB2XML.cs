@@ -1516,42 +1516,42 @@ namespace db2xml2db
                 {
                     ABIPCamera ipc = (ABIPCamera)dev;
                     
-                    XmlElement droid = doc.CreateElement("IPCamera");
+                    XmlElement xmlCamera = doc.CreateElement("IPCamera");
 
-                        droid.AppendChild(subNode = doc.CreateElement("type"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("type"));
                         subNode.InnerText = ipc.type;
 
-                        droid.AppendChild(subNode = doc.CreateElement("IPAddress"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("IPAddress"));
                         subNode.InnerText = ipc.ip.ToString();
 
-                        droid.AppendChild(subNode = doc.CreateElement("deviceId"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("deviceId"));
                         subNode.InnerText = ipc.id.ToString();
 
-                        droid.AppendChild(subNode = doc.CreateElement("username"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("username"));
                         subNode.InnerText = ipc.username;
 
-                        droid.AppendChild(subNode = doc.CreateElement("password"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("password"));
                         subNode.InnerText = ipc.password;
 
-                        droid.AppendChild(subNode = doc.CreateElement("externalPort"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("externalPort"));
                         subNode.InnerText = ipc.port.ToString();
 
-                        droid.AppendChild(subNode = doc.CreateElement("internalPort"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("internalPort"));
                         subNode.InnerText = ipc.internalPort.ToString();
 
-                        droid.AppendChild(subNode = doc.CreateElement("URI"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("URI"));
                         subNode.InnerText = ipc.uri;
 
-                        droid.AppendChild(subNode = doc.CreateElement("URIJpeg"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("URIJpeg"));
                         subNode.InnerText = ipc.urijpeg;
 
-                        droid.AppendChild(subNode = doc.CreateElement("aActivationUri"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("aActivationUri"));
                         subNode.InnerText = ipc.aActUri;
 
-                        droid.AppendChild(subNode = doc.CreateElement("bActivationUri"));
+                        xmlCamera.AppendChild(subNode = doc.CreateElement("bActivationUri"));
                         subNode.InnerText = ipc.bActUri;
 
-                    node.AppendChild(droid);
+                    node.AppendChild(xmlCamera);
                 }
             }
             return node;
@@ -1566,16 +1566,16 @@ namespace db2xml2db
 
                 foreach (Device dev in powerDevices)
                 {
-                    XmlElement droid = doc.CreateElement("managedPowerOutlet");
+                    XmlElement xmlOutlet = doc.CreateElement("managedPowerOutlet");
 
                     XmlElement subNode;
-                    droid.AppendChild(subNode = doc.CreateElement("deviceId"));
+                    xmlOutlet.AppendChild(subNode = doc.CreateElement("deviceId"));
                     subNode.InnerText = dev.id.ToString();
 
-                    droid.AppendChild(subNode = doc.CreateElement("priority"));
+                    xmlOutlet.AppendChild(subNode = doc.CreateElement("priority"));
                     subNode.InnerText = ((ABManagedPowerDevice)dev).offPriority.ToString();
 
-                    node.AppendChild(droid);
+                    node.AppendChild(xmlOutlet);
                 }
             }
             catch { }

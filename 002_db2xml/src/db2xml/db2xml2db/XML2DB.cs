@@ -850,10 +850,10 @@ namespace db2xml2db
                     List<Device> scenarios = Plant.devices.Where(x => x._family == ABDeviceFamily.SCENARIO).ToList();
                     foreach (Device dx in scenarios)
                     {
-                        ABScenario csce = ((ABScenario)dx);
-                        if ((csce.commands.Where(x => (x.deviceId == dev.id)).ToList()).Count > 0)
+                        ABScenario scen = ((ABScenario)dx);
+                        if ((scen.commands.Where(x => (x.deviceId == dev.id)).ToList()).Count > 0)
                         {
-                            allcommands.AddRange(csce.commands.Where(x => (x.deviceId == dev.id && !remapped.Contains(x))).ToList());
+                            allcommands.AddRange(scen.commands.Where(x => (x.deviceId == dev.id && !remapped.Contains(x))).ToList());
                         }
                     }
 
@@ -868,8 +868,8 @@ namespace db2xml2db
                         List<ABLogicsConditional> innerbuf = new List<ABLogicsConditional>();
                         foreach (ABLogicsConditionalsGroup group in rule.conditionals)
                         {
-                            List<ABLogicsConditional> inreinerBuf = group.conditionals.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id && !remapped.Contains(x))).ToList();
-                            foreach (ABLogicsConditional condit in inreinerBuf)
+                            List<ABLogicsConditional> innerinnerBuf = group.conditionals.Where(x => (x.devType != ABLogicsDeviceType.TIMESLOT && x.devId == dev.id && !remapped.Contains(x))).ToList();
+                            foreach (ABLogicsConditional condit in innerinnerBuf)
                             {
                                 innerbuf.Add(condit);
                             }
