@@ -12,7 +12,6 @@ namespace GarnoBex
             int i;
             int crc = 0;
 
-            crc = 0;
             for (i = 0; i < len; i++)
                 crc = crc + (~data[i] & 0xff);
 

@@ -87,9 +87,7 @@ namespace GarnoBex
         {
             int k = 0;
             int i = 0;
-            byte[] elretra_code = new byte[4];
-
-            elretra_code = System.Text.Encoding.GetEncoding(encoding).GetBytes(ElreTraAsciiCmd);
+            byte[] elretra_code = System.Text.Encoding.GetEncoding(encoding).GetBytes(ElreTraAsciiCmd);
             byte[] udpPayload = System.Text.Encoding.GetEncoding(encoding).GetBytes(payload);
 
             output[k++] = STX;
@@ -150,7 +148,6 @@ namespace GarnoBex
         {
             int k = 0;
             int i = 0;
-            byte[] elretra_code = new byte[4];
 
             byte[] firstPart = System.Text.Encoding.GetEncoding(encoding).GetBytes(commParRecord);
             byte[] lastPart = System.Text.Encoding.GetEncoding(encoding).GetBytes(lastRecords);
@@ -436,13 +433,10 @@ namespace GarnoBex
 
         public string UDPListener_getMacAddressFromUdpReply(string udpReply)
         {
-            string mac;
-
             string[] toks = udpReply.Split('|');
             if (toks.Length == 3)
             {
-                mac = toks[1];
-                return mac;
+                return toks[1];
             }
             return "";
         }
@@ -1063,7 +1057,7 @@ namespace GarnoBex
                     e.address = toks[6];
                     e.uid = toks[7];
                     e.uabc = toks[8];
-                    e.alive = (toks[9] == "1") ? true : false;
+                    e.alive = toks[9] == "1";
                     e.fwVer = toks[10];
                     e.devStatus = toks[11];
                     if (toks.Length == 13)
@@ -1091,7 +1085,7 @@ namespace GarnoBex
                 {
                     e.result = true;
                     int _enable = Convert.ToInt16(toks[1]);
-                    e.enable = (_enable == 1) ? true : false;
+                    e.enable = _enable == 1;
                     e.ipAddr = toks[2];
                     e.port = toks[3];
                     e.status = toks[4];
@@ -1112,7 +1106,7 @@ namespace GarnoBex
                 {
                     e.result = true;
                     int _enable = Convert.ToInt16(toks[1]);
-                    e.enable = (_enable == 1) ? true : false;
+                    e.enable = _enable == 1;
                     e.ipAddr = toks[2];
                     e.plantCode = toks[3];
                     e.pwd = toks[4];
@@ -1291,7 +1285,7 @@ namespace GarnoBex
                 if (toks.Length == 18)
                 {
                     e.result = true;
-                    for (int i = 0; i < 16; i++)
+                    for (int i = 0; i < NUM_ROUTINE; i++)
                     {
                         e.name[i] = toks[i + 2];
                     }
@@ -1314,7 +1308,7 @@ namespace GarnoBex
                 if (toks.Length == 18)
                 {
                     e.result = true;
-                    for (int i = 0; i < 16; i++)
+                    for (int i = 0; i < NUM_ROOMS; i++)
                     {
                         e.name[i] = toks[i + 2];
                     }
@@ -1380,7 +1374,7 @@ namespace GarnoBex
                 {
                     e.result = true;
                     e.macAddr = toks[1];                     // Mac
-                    e.alive = (toks[2] == "1") ? true : false;    // Alive
+                    e.alive = toks[2] == "1";    // Alive
                     e.uid = Convert.ToInt32(toks[3], 16);          // UABC
                     e.fw = Convert.ToInt32(toks[4], 16);           // Firmware
                 }
@@ -1388,7 +1382,7 @@ namespace GarnoBex
                 {
                     e.result = true;
                     e.macAddr = toks[1];                     // Mac
-                    e.alive = (toks[2] == "1") ? true : false;    // Alive
+                    e.alive = toks[2] == "1";    // Alive
                     e.uid = Convert.ToInt32(toks[3], 16);          // UABC
                     e.fw = Convert.ToInt32(toks[4], 16);           // Firmware
                     e.onOffStatus = Convert.ToInt32(toks[5], 16);     // Status Iluminazione
