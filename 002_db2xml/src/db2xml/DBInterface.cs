@@ -77,7 +77,7 @@ namespace db2xml2db
         }
         public int disconnect()
         {
-            if (isopen() == false)
+            if (!isopen())
                 return 0;
             try
             {
@@ -449,7 +449,7 @@ namespace db2xml2db
             if (connect() == 0)
             {
                 SQLiteCommand comm = new SQLiteCommand("Insert into scenarios (scenarioNumber, deviceItemId, scenarioCommandFunction, timeDelay, referenceValue, [order]) VALUES (@scenarioNumber, @deviceItemId, @scenarioCommandFunction, @timeDelay, @referenceValue, @order); Select last_insert_rowid();", conn);
-                comm.Parameters.Add(new SQLiteParameter("@scenarioNumber", (int)scenarioId));
+                comm.Parameters.Add(new SQLiteParameter("@scenarioNumber", scenarioId));
                 comm.Parameters.Add(new SQLiteParameter("@deviceItemId", cmd.deviceId));
                 comm.Parameters.Add(new SQLiteParameter("@scenarioCommandFunction", cmd.commandFunction));
                 comm.Parameters.Add(new SQLiteParameter("@timeDelay", cmd.timeDelay));
@@ -623,7 +623,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@uri", uri));
                 comm.Parameters.Add(new SQLiteParameter("@username", username));
                 comm.Parameters.Add(new SQLiteParameter("@password", password));
-                comm.Parameters.Add(new SQLiteParameter("@openonbrowser",(openOnBrowser== true) ? 1 : 0 ));
+                comm.Parameters.Add(new SQLiteParameter("@openonbrowser",openOnBrowser ? 1 : 0 ));
 
                 try
                 {
@@ -1369,7 +1369,7 @@ namespace db2xml2db
                     {
                         dr.Read();
                         return new HTTPCommand(dr["name"].ToString(), dr["uri"].ToString(), dr["username"].ToString(), dr["password"].ToString())
-                        { openOnBrowser = (Convert.ToInt16(dr["openOnBrowser"].ToString())==1) ? true : false, id=id };
+                        { openOnBrowser = Convert.ToInt16(dr["openOnBrowser"].ToString()) == 1, id=id };
                     }
                     else
                     {
@@ -1703,7 +1703,7 @@ namespace db2xml2db
                                     break;
                                 case ABDeviceFamily.TECH_ALARM:
                                     short stval = (short)Convert.ToInt32(dr["startingValue"]);
-                                    devlist.Add(new ABTechAlarm(Convert.ToInt32(dr["id"]), dr["name"].ToString(), (byte)Convert.ToInt32(dr["address"]), Convert.ToByte(dr["line"]), Convert.ToByte(dr["branch"]), Convert.ToByte(dr["subBranch"]), ((stval==1)?true:false)));
+                                    devlist.Add(new ABTechAlarm(Convert.ToInt32(dr["id"]), dr["name"].ToString(), (byte)Convert.ToInt32(dr["address"]), Convert.ToByte(dr["line"]), Convert.ToByte(dr["branch"]), Convert.ToByte(dr["subBranch"]), stval == 1));
                                     break;
                                 case ABDeviceFamily.P3000_CENTRAL:
                                     devlist.Add(new NoDevice(Convert.ToInt32(dr["id"]), Convert.ToInt32(dr["address"]), dr["name"].ToString(), ABDeviceFamily.P3000_CENTRAL));

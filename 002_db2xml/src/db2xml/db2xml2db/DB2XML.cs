@@ -379,7 +379,7 @@ namespace db2xml2db
 
 			Plant.parameters.latitude		= Int32.Parse(Plant.interfaccia.getParameter("latitude"));
 			Plant.parameters.longitude		= Int32.Parse(Plant.interfaccia.getParameter("longitude"));
-			Plant.parameters.astroWatchEnabled = (Int32.Parse(Plant.interfaccia.getParameter("astroWatchEnabled")) == 0 ? false : true);
+			Plant.parameters.astroWatchEnabled = Int32.Parse(Plant.interfaccia.getParameter("astroWatchEnabled")) != 0;
         }
 
         private static XmlNode createSchedulerTasks(XmlDocument doc)
@@ -1112,7 +1112,7 @@ namespace db2xml2db
 				parameter.AppendChild(subNode = doc.CreateElement("name"));
 				subNode.InnerText = "astroWatchEnabled";
 				parameter.AppendChild(subNode = doc.CreateElement("val"));
-				subNode.InnerText = (Plant.parameters.astroWatchEnabled == false ? "0" : "1");
+				subNode.InnerText = (Plant.parameters.astroWatchEnabled ? "1" : "0");
 			node.AppendChild(parameter);
 
             return node;
@@ -1765,7 +1765,7 @@ namespace db2xml2db
 
             if( (supervisorIP != null) && (supervisorIP.Trim() != "") && (Plant.modbusConf != null) && Plant.modbusConf.useModbus )
             {
-                int modbusType = (int)( Plant.modbusConf.seasons / 10 ) + 1;
+                int modbusType = Plant.modbusConf.seasons / 10 + 1;
                 bool potentialConflict = false;
                 for(int i = 0; HVACBrandsWithPossibleConflict != null && i < HVACBrandsWithPossibleConflict.Length; i++)
                 {
@@ -1777,7 +1777,7 @@ namespace db2xml2db
 
                 }
 
-                if(potentialConflict == true)
+                if(potentialConflict)
                 {
                     WebClient client = new WebClientWithTimeout(3000);
                     Random rnd = new Random();
@@ -1805,7 +1805,7 @@ namespace db2xml2db
                             {
                                 string supervisorModbusStatus = status.Substring(idxs + 1); // tra parentesi aggiungo +1 per saltare i due punti
                                 supervisorModbusStatus = supervisorModbusStatus.Replace('"', ' ').Trim();
-                                int theStatus = Convert.ToInt32(supervisorModbusStatus.ToString());
+                                int theStatus = Convert.ToInt32(supervisorModbusStatus);
 
                                 switch (theStatus)
                                 {
@@ -1886,12 +1886,12 @@ namespace db2xml2db
                 Plant.parameters.projectName = Plant.interfaccia.getParameter("projectName");
                 Plant.parameters.AFIPAddress = Plant.interfaccia.getParameter("antiTheftIP");
                 Plant.parameters.AFPassword = Plant.interfaccia.getParameter("antiTheftPWD");
-                Plant.parameters.useCallingSystem = (Int16.Parse(Plant.interfaccia.getParameter("enableCallingSystem")) == 1 ? true : false);
+                Plant.parameters.useCallingSystem = Int16.Parse(Plant.interfaccia.getParameter("enableCallingSystem")) == 1;
                 Plant.parameters.callingSystemGeneralAlarmAddress = Int16.Parse(Plant.interfaccia.getParameter("callingSystemGeneralAlarmAddress"));
                 Plant.parameters.callingSystemTSAlarmAddress = Int16.Parse(Plant.interfaccia.getParameter("callingSystemTSAlarmAddress"));
                 Plant.parameters.latitude = Int32.Parse(Plant.interfaccia.getParameter("latitude"));
                 Plant.parameters.longitude = Int32.Parse(Plant.interfaccia.getParameter("longitude"));
-                Plant.parameters.astroWatchEnabled = Convert.ToInt32(Plant.interfaccia.getParameter("astroWatchEnabled")) == 1 ? true : false;
+                Plant.parameters.astroWatchEnabled = Convert.ToInt32(Plant.interfaccia.getParameter("astroWatchEnabled")) == 1;
 
                 Plant.scheduler = new tasksScheduler();
                 Plant.scheduler.tasks = Plant.interfaccia.getScheduledTasksList();

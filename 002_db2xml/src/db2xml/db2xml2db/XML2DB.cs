@@ -346,7 +346,7 @@ namespace db2xml2db
                 catch (Exception)
                 {
                 }
-                generalParameters returnedValue = new generalParameters { AFIPAddress = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftIP", nodo)), AFPassword = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPWD", nodo)), AntiTheftPort = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPort", nodo)), centralIp = getSubNodeValueByName("val", getNodeByContainedChild("name", "audioIP", nodo)), centralPort = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioPort", nodo))), centralType = (TTCentralType)Byte.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioType", nodo))), comPortName = getSubNodeValueByName("val", getNodeByContainedChild("name", "comport", nodo)), expNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "expNum", nodo))), projectName = getSubNodeValueByName("val", getNodeByContainedChild("name", "projectName", nodo)), useTutondo = (getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "True" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "False" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "true" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "false") ? bool.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) : ((Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) != 0) ? true : false), useAntiTheft = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAntiTheft", nodo))), useCallingSystem = (Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "enableCallingSystem", nodo))) == 1) ? true : false, callingSystemGeneralAlarmAddress = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "callingSystemGeneralAlarmAddress", nodo))), callingSystemTSAlarmAddress = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "callingSystemTSAlarmAddress", nodo))), emailAddress1 = a, emailAddress2 = b, emailAddress3 = c, latitude = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "latitude", nodo))), longitude = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "longitude", nodo))), astroWatchEnabled = (Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "astroWatchEnabled", nodo))) == 1) ? true : false };
+                generalParameters returnedValue = new generalParameters { AFIPAddress = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftIP", nodo)), AFPassword = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPWD", nodo)), AntiTheftPort = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPort", nodo)), centralIp = getSubNodeValueByName("val", getNodeByContainedChild("name", "audioIP", nodo)), centralPort = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioPort", nodo))), centralType = (TTCentralType)Byte.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioType", nodo))), comPortName = getSubNodeValueByName("val", getNodeByContainedChild("name", "comport", nodo)), expNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "expNum", nodo))), projectName = getSubNodeValueByName("val", getNodeByContainedChild("name", "projectName", nodo)), useTutondo = (getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "True" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "False" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "true" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "false") ? bool.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) : (Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) != 0), useAntiTheft = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAntiTheft", nodo))), useCallingSystem = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "enableCallingSystem", nodo))) == 1, callingSystemGeneralAlarmAddress = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "callingSystemGeneralAlarmAddress", nodo))), callingSystemTSAlarmAddress = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "callingSystemTSAlarmAddress", nodo))), emailAddress1 = a, emailAddress2 = b, emailAddress3 = c, latitude = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "latitude", nodo))), longitude = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "longitude", nodo))), astroWatchEnabled = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "astroWatchEnabled", nodo))) == 1 };
 
                 try
                 {
@@ -372,7 +372,7 @@ namespace db2xml2db
             {
                 Console.WriteLine(ex.ToString());
 
-                return new generalParameters { AFIPAddress = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftIP", nodo)), AFPassword = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPWD", nodo)), AntiTheftPort = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPort", nodo)), centralIp = getSubNodeValueByName("val", getNodeByContainedChild("name", "audioIP", nodo)), centralPort = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioPort", nodo))), centralType = (TTCentralType)Byte.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioType", nodo))), comPortName = getSubNodeValueByName("val", getNodeByContainedChild("name", "comport", nodo)), expNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "expNum", nodo))), projectName = getSubNodeValueByName("val", getNodeByContainedChild("name", "projectName", nodo)), useTutondo = (getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "True" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "False" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "true" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "false") ? bool.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) : ((Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) != 0) ? true : false), useAntiTheft = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAntiTheft", nodo))), zoneNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioAreas", nodo))), latitude = 455133, longitude = 102993, astroWatchEnabled = false };
+                return new generalParameters { AFIPAddress = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftIP", nodo)), AFPassword = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPWD", nodo)), AntiTheftPort = getSubNodeValueByName("val", getNodeByContainedChild("name", "antiTheftPort", nodo)), centralIp = getSubNodeValueByName("val", getNodeByContainedChild("name", "audioIP", nodo)), centralPort = Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioPort", nodo))), centralType = (TTCentralType)Byte.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioType", nodo))), comPortName = getSubNodeValueByName("val", getNodeByContainedChild("name", "comport", nodo)), expNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "expNum", nodo))), projectName = getSubNodeValueByName("val", getNodeByContainedChild("name", "projectName", nodo)), useTutondo = (getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "True" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "False" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "true" || getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo)) == "false") ? bool.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) : (Int32.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAudio", nodo))) != 0), useAntiTheft = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "useAntiTheft", nodo))), zoneNum = Int16.Parse(getSubNodeValueByName("val", getNodeByContainedChild("name", "audioAreas", nodo))), latitude = 455133, longitude = 102993, astroWatchEnabled = false };
             }
         }
         public static void loadXmlConf(string dir)
@@ -494,8 +494,7 @@ namespace db2xml2db
                         else
                         {
                             currentDevice = new ABScenario(Int32.Parse(node.Attributes["id"].Value), getSubNodeValueByName("name", node), getCommands(scenarioCommands, Int32.Parse(node.Attributes["id"].Value)), 0, 0, 0, 0);
-                            String acc = (getSubNodeValueByName("subbranch", node));
-                            ((ABScenario)currentDevice).lightSubBranch = Byte.Parse(acc);
+                            ((ABScenario)currentDevice).lightSubBranch = Byte.Parse(getSubNodeValueByName("subbranch", node));
                         }
                         break;
                     case ABDeviceFamily.SHUTTER:
@@ -542,7 +541,7 @@ namespace db2xml2db
                         XmlNode httpParams = getNodeByContainedChild("httpcommandid", node.Attributes["id"].Value, httpCommandsParameters);
                         currentDevice = new HTTPCommand(getSubNodeValueByName("name", node),getSubNodeValueByName("uri", httpParams), getSubNodeValueByName("username", httpParams),getSubNodeValueByName("password",httpParams));
                         currentDevice.id = Int32.Parse(node.Attributes["id"].Value);
-                        ((HTTPCommand)currentDevice).openOnBrowser = (Convert.ToInt16(getSubNodeValueByName("openonbrowser", httpParams)) == 1 ? true : false);
+                        ((HTTPCommand)currentDevice).openOnBrowser = Convert.ToInt16(getSubNodeValueByName("openonbrowser", httpParams)) == 1;
                         break;
                 }
 
@@ -568,7 +567,7 @@ namespace db2xml2db
 
                     ABIRTCommand x = new ABIRTCommand(Plant.devices.Where(y => (y.id == Int32.Parse(getSubNodeValueByName("deviceId", node)))).First(), Int32.Parse(node.Attributes["id"].Value), abirtcode[0], abirtcode[1]);
 
-                    Plant.commands.Add((ABCommand)x);
+                    Plant.commands.Add(x);
                 }
             }
             Plant.icons = new List<ABmapIcon>();
@@ -619,7 +618,7 @@ namespace db2xml2db
                 }
 
 
-                Plant.parameters.modbusHVAC.useModbus = ((modbusVersion == 1) || (modbusVersion == 2) ||(modbusVersion >= 3)|| getSubNodeValueByName("usemodbus", modbusParameters) == "True"|| getSubNodeValueByName("usemodbus", modbusParameters) == "true") ? true: false;
+                Plant.parameters.modbusHVAC.useModbus = (modbusVersion == 1) || (modbusVersion == 2) ||(modbusVersion >= 3)|| getSubNodeValueByName("usemodbus", modbusParameters) == "True"|| getSubNodeValueByName("usemodbus", modbusParameters) == "true";
                 Plant.parameters.modbusHVAC.modbusIP = getSubNodeValueByName("modbusip", modbusParameters);
                 Plant.parameters.modbusHVAC.port = Int32.Parse(getSubNodeValueByName("modbusport", modbusParameters));
                 if (modbusVersion > 100)
@@ -1110,11 +1109,11 @@ namespace db2xml2db
                                     ABDevice dev = null;
                                     //We found the correct aSpecialLabel, now, let's see which new device do we have to point to:
                                    
-                                    for (uint q = 0; q < Plant.devices.Count; q++)
+                                    for (int q = 0; q < Plant.devices.Count; q++)
                                     {
-                                        if (Plant.devices.ElementAt((int)q).family != ABDeviceFamily.IP_CAMERA && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.AUDIO_AREA && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.P3000_SENSOR && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.P3000_AREA && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.P3000_CENTRAL && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.SCENARIO && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.MAP_LINK && Plant.devices.ElementAt((int)q).family != ABDeviceFamily.HTTP_COMMAND)
+                                        if (Plant.devices.ElementAt(q).family != ABDeviceFamily.IP_CAMERA && Plant.devices.ElementAt(q).family != ABDeviceFamily.AUDIO_AREA && Plant.devices.ElementAt(q).family != ABDeviceFamily.P3000_SENSOR && Plant.devices.ElementAt(q).family != ABDeviceFamily.P3000_AREA && Plant.devices.ElementAt(q).family != ABDeviceFamily.P3000_CENTRAL && Plant.devices.ElementAt(q).family != ABDeviceFamily.SCENARIO && Plant.devices.ElementAt(q).family != ABDeviceFamily.MAP_LINK && Plant.devices.ElementAt(q).family != ABDeviceFamily.HTTP_COMMAND)
                                         {
-                                            ABDevice checkDevice = (ABDevice)Plant.devices.ElementAt((int)q);
+                                            ABDevice checkDevice = (ABDevice)Plant.devices.ElementAt(q);
                                             if (checkDevice != null)
                                             {
                                                 if (checkDevice.address == aSpecialLabel.deviceElretraAddress && checkDevice.line == aSpecialLabel.deviceLine && checkDevice.branch == aSpecialLabel.deviceBranch && checkDevice.subbranch == aSpecialLabel.deviceSubbranch)
@@ -1203,7 +1202,7 @@ namespace db2xml2db
                 if (Plant.parameters.useTutondo)
                 {
                     if(Plant.parameters.tipoCentraleAudio >= 3 && Plant.parameters.tipoCentraleAudio <= 5)//Correction for 1v2
-                    interfaccia.updateParameter("useAudio", ""+(Int32)Plant.parameters.tipoCentraleAudio);
+                    interfaccia.updateParameter("useAudio", Plant.parameters.tipoCentraleAudio.ToString());
                 }
 
                 interfaccia.updateParameter("audioIP", Plant.parameters.centralIp);
@@ -1240,7 +1239,7 @@ namespace db2xml2db
 
                 interfaccia.updateParameter("latitude", Plant.parameters.latitude.ToString());
                 interfaccia.updateParameter("longitude", Plant.parameters.longitude.ToString());
-                interfaccia.updateParameter("astroWatchEnabled", (Plant.parameters.astroWatchEnabled==false)?"0":"1");
+                interfaccia.updateParameter("astroWatchEnabled", Plant.parameters.astroWatchEnabled ? "1" : "0");
 
 
 
@@ -1300,8 +1299,7 @@ namespace db2xml2db
             {
                 managedSeasons = 0;
             }
-            ThermoTechParams retx = new ThermoTechParams { antifrost = Int16.Parse(getSubNodeValueByName("antifrost", nodo)), delta = Int16.Parse(getSubNodeValueByName("delta", nodo)), hysteresis = Int16.Parse(getSubNodeValueByName("hysteresis", nodo)), boundabirt = boundabirt ,boundmodbus = boundmodbus, managedSeasons = managedSeasons};
-            return retx;
+            return new ThermoTechParams { antifrost = Int16.Parse(getSubNodeValueByName("antifrost", nodo)), delta = Int16.Parse(getSubNodeValueByName("delta", nodo)), hysteresis = Int16.Parse(getSubNodeValueByName("hysteresis", nodo)), boundabirt = boundabirt ,boundmodbus = boundmodbus, managedSeasons = managedSeasons};
         }
     }
 }
