@@ -104,17 +104,18 @@ public class RoundTripTests
 
         Assert.Equal(before, after);
         Assert.Contains(after, x => x.StartsWith("device Good night SCENARIO trigger=41/2 "));
-        Assert.Equal(before, Describe(ExportImport(p.Path, ReverseDevicesAndSayAudioTrue)));
+        Assert.Equal(before, Describe(ExportImport(p.Path, ReverseListsAndSayAudioTrue)));
     }
 
-    // A gateway's folder may list its devices out of id order, and give useAudio as a boolean word.
-    static void ReverseDevicesAndSayAudioTrue(string dir)
+    // A gateway's folder may list its devices out of id order and its rules' parts out of evaluation order,
+    // and give useAudio as a boolean word.
+    static void ReverseListsAndSayAudioTrue(string dir)
     {
         string file = Path.Combine(dir, "configuration.xml");
         XmlDocument doc = new XmlDocument();
         doc.Load(file);
-        XmlNode devices = doc.SelectSingleNode("//devices");
-        foreach (XmlNode device in devices.ChildNodes.Cast<XmlNode>().ToList()) devices.PrependChild(device);
+        foreach (string list in new[] { "//devices", "//logicsConditionalsGroups", "//logicsConditionals", "//logicsActions" })
+            foreach (XmlNode item in doc.SelectSingleNode(list).ChildNodes.Cast<XmlNode>().ToList()) item.ParentNode.PrependChild(item);
         doc.SelectSingleNode("//parameter[name='useAudio']/val").InnerText = "True";
         doc.Save(file);
     }

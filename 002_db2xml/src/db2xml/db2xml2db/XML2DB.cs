@@ -701,11 +701,11 @@ namespace db2xml2db
                             (ABLogicsConditionalType)Byte.Parse(getSubNodeValueByName("conditionType", conditional)), Int16.Parse(getSubNodeValueByName("conditionValue", conditional)),
                             (ABLogicalOperators)Byte.Parse(getSubNodeValueByName("operator", conditional)),Boolean.Parse(getSubNodeValueByName("negate", conditional)),Int32.Parse(getSubNodeValueByName("evaluationOrder", conditional))));
                     }
-                    returnedConditionals.OrderBy(x => x.ord);
+                    returnedConditionals = returnedConditionals.OrderBy(x => x.ord).ToList();
 
                     returnedConditionalsGroup.Add(new ABLogicsConditionalsGroup(Int32.Parse(group.Attributes["id"].Value), (ABLogicalOperators)Byte.Parse(getSubNodeValueByName("operator", group)), Boolean.Parse(getSubNodeValueByName("negate", group)), returnedConditionals, getSubNodeValueByName("name", group), Int32.Parse(getSubNodeValueByName("evaluationOrder", group))));
                 }
-                returnedConditionalsGroup.OrderBy(x => x.ord);
+                returnedConditionalsGroup = returnedConditionalsGroup.OrderBy(x => x.ord).ToList();
 
 
                 List<XmlNode> actions = getNodeListByContainedChild("ruleId", node.Attributes["id"].Value, logicsActions);
@@ -714,7 +714,7 @@ namespace db2xml2db
                 {
                     returnedActions.Add(new ABLogicsAction((ABLogicsDeviceType)Byte.Parse(getSubNodeValueByName("deviceType", action)), Int32.Parse(getSubNodeValueByName("deviceId", action)), (ABLogicsActionType)Byte.Parse(getSubNodeValueByName("actionType", action)), Int16.Parse(getSubNodeValueByName("actionValue", action)),Int32.Parse(getSubNodeValueByName("executionOrder", action))));
                 }
-                returnedActions.OrderBy(x => x.ord);
+                returnedActions = returnedActions.OrderBy(x => x.ord).ToList();
 
                 Plant.rules.Add(new ABLogicsRule(Int32.Parse(node.Attributes["id"].Value), getSubNodeValueByName("name", node), returnedConditionalsGroup, returnedActions));
             }
