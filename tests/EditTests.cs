@@ -11,6 +11,10 @@ public class EditTests
     {
         string path = ProjectDb.ExtractEmpty();
         using DBInterface db = new DBInterface(path);
+        Assert.Equal(0, db.reconnect());
+        Assert.Equal("0", db.getParameter("useAntiTheft"));
+        using (DBInterface other = new DBInterface(path)) Assert.Equal(0, other.updateParameter("useAntiTheft", "1"));
+        Assert.Equal("1", db.getParameter("useAntiTheft"));
 
         ABsimpleLightingDevice lamp = new ABsimpleLightingDevice("Lamp", 5, 0, 0, 1);
         db.insertDevice(lamp, 5, 0, 0, 1, 0);

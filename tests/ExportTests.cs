@@ -20,6 +20,7 @@ public class ExportTests
         Assert.True(DB2XML.LoadDB(p.Path));
         ProjectDb.ExportAll(dir);
         DB2XML.disconnectDB();
+        using (DBInterface other = new DBInterface(p.Path)) Assert.Equal(0, other.updateParameter("projectName", "Villa"));
 
         string dev = "//devices/device[@id='" + p.Light.id + "']/";
         Assert.Equal(("Kitchen light", "1", "11", "1", "2", "3"), (ProjectDb.Xml(dir, "configuration.xml", dev + "name"), ProjectDb.Xml(dir, "configuration.xml", dev + "family"),

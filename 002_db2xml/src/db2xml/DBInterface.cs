@@ -35,7 +35,7 @@ namespace db2xml2db
         }
         public bool isopen()
         {
-            if (conn.State == System.Data.ConnectionState.Open)
+            if (conn != null && conn.State == System.Data.ConnectionState.Open)
                 return true;
             return false;
         }
@@ -738,7 +738,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@name", name));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -835,7 +835,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@season", season));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -900,7 +900,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", thermostatid));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -998,7 +998,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", id));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1091,7 +1091,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1190,7 +1190,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", cameraId));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1364,7 +1364,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", id));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1392,7 +1392,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", id));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1422,7 +1422,7 @@ namespace db2xml2db
                 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1450,7 +1450,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1478,7 +1478,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1547,7 +1547,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", id));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1783,7 +1783,7 @@ namespace db2xml2db
                 SQLiteCommand comm = new SQLiteCommand("Select * from economizerParameters", conn);
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -1826,7 +1826,7 @@ namespace db2xml2db
                 comm.Parameters.Add(new SQLiteParameter("@id", outletId));
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -2175,7 +2175,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -2249,7 +2249,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -2277,7 +2277,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
@@ -2306,7 +2306,7 @@ namespace db2xml2db
 
                 try
                 {
-                    SQLiteDataReader dr = comm.ExecuteReader();
+                    using SQLiteDataReader dr = comm.ExecuteReader();
                     if (dr != null && !dr.IsClosed && dr.HasRows)
                     {
                         dr.Read();
