@@ -51,5 +51,13 @@ public class ExportTests
         Assert.NotNull(ProjectDb.Xml(dir, "analogInputs.xml", "//analogInputs"));
         Assert.True(File.Exists(Path.Combine(dir, "images", "b" + p.Map.id + ".png")));
         Assert.True(File.Exists(Path.Combine(dir, "icons", "i" + p.Icon.id + ".png")));
+
+        // A thermostat without its chrono sets fails the thermostats file instead of saving it without programs.
+        File.Delete(Path.Combine(dir, "thermostats.xml"));
+        using (DBInterface db = new DBInterface(p.Path)) db.deleteChronoSets(p.Thermostat.id);
+        Assert.True(DB2XML.LoadDB(p.Path));
+        Assert.ThrowsAny<System.Exception>(() => DB2XML.saveThermostats(dir));
+        DB2XML.disconnectDB();
+        Assert.False(File.Exists(Path.Combine(dir, "thermostats.xml")));
     }
 }

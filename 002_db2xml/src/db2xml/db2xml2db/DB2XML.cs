@@ -668,7 +668,7 @@ namespace db2xml2db
                 }
                 
             }
-            catch { }
+            catch { throw; }
             return node;
         }
 
@@ -875,7 +875,7 @@ namespace db2xml2db
                     }
                 }
             }
-            catch { }
+            catch { throw; }
             return node;
         }
         
@@ -1296,7 +1296,7 @@ namespace db2xml2db
 
                 node.AppendChild(ecoParams);
             }
-            catch { }
+            catch { throw; }
 
             return node;
         }
