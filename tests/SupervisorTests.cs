@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using db2xml2db;
@@ -58,7 +59,7 @@ public class SupervisorTests : IDisposable
     }
 
     [Fact]
-    public void NoSupervisorListeningMeansKeypadAvailable()
+    public void NoSupervisorListeningOrABlankAnswerMeansKeypadAvailable()
     {
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
@@ -67,6 +68,19 @@ public class SupervisorTests : IDisposable
         DB2XML.setSupervisorIP("127.0.0.1:" + port);
 
         Assert.Equal(DB2XML.KEYPAD_OFF_AND_AVAILABLE, Check(true, 12));
+
+        TcpListener blank = new TcpListener(IPAddress.Loopback, 0);
+        blank.Start();
+        DB2XML.setSupervisorIP("127.0.0.1:" + ((IPEndPoint)blank.LocalEndpoint).Port);
+        Task.Run(() =>
+        {
+            using TcpClient client = blank.AcceptTcpClient();
+            using NetworkStream stream = client.GetStream();
+            stream.Read(new byte[4096]);
+            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 2\r\n\r\n \n"));
+        });
+        Assert.Equal(DB2XML.KEYPAD_OFF_AND_AVAILABLE, Check(true, 12));
+        blank.Stop();
     }
 
     [Fact]

@@ -1779,7 +1779,7 @@ namespace db2xml2db
 
                 if(potentialConflict)
                 {
-                    WebClient client = new WebClientWithTimeout(3000);
+                    using WebClient client = new WebClientWithTimeout(3000);
                     Random rnd = new Random();
                     string getCmd = "http://" + supervisorIP + "/getModbusConfigurationStatus.php?rnd=" + rnd.Next();
                     string status = "";
@@ -1795,7 +1795,7 @@ namespace db2xml2db
                     {
                         status = status.Trim();
 
-                        if (status[0] == '{' && status.TrimEnd()[status.Length - 1] == '}')
+                        if (status != "" && status[0] == '{' && status.TrimEnd()[status.Length - 1] == '}')
                         {
                             // dovrebbe essere formattato in json
                             // ossia: { "keypadStatus":"1" }
