@@ -50,6 +50,12 @@ public class ScheduleTests
         Assert.Equal((false, true, (short)240), (summer.isForced, summer.isManual, summer.curSet));
         winter.unForceToAuto();
         Assert.Equal((false, false), (winter.isForced, winter.isManual));
+
+        // A thermostat that reports a temperature responds, even when the value is the one it sent last.
+        winter.curTemp = 215;
+        winter.responding = false;
+        winter.curTemp = 215;
+        Assert.True(winter.responding);
     }
 
     [Fact]

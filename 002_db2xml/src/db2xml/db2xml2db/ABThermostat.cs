@@ -70,7 +70,7 @@ namespace db2xml2db
         /// <summary>
         /// riporta la temperatura attuale
         /// </summary>
-        public short curTemp { get { return _curTemp; } set { lastTempUpdate = DateTime.Now; if (_curTemp != value) { _curTemp = value; responding = true; }  } }
+        public short curTemp { get { return _curTemp; } set { lastTempUpdate = DateTime.Now; responding = true; if (_curTemp != value) { _curTemp = value; }  } }
 
         private bool _isManual;
         private short _curSet;
