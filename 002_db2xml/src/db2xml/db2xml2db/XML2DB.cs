@@ -726,7 +726,7 @@ namespace db2xml2db
         public static void SaveEmptyDBToDisk(String FileToExtractTo)
         {
             Assembly current_assembly = Assembly.GetAssembly(typeof(XML2DB));
-            Stream s = current_assembly.GetManifestResourceStream("db2xml.emptyDB");
+            using Stream s = current_assembly.GetManifestResourceStream("db2xml.emptyDB");
             using (FileStream fs = new FileStream(FileToExtractTo, FileMode.Create))
             {
                 byte[] b = new byte[s.Length + 1];
